@@ -148,10 +148,9 @@ namespace NationalInstruments.xnetIpStackInfo
                 Tuple<string, string> ipStackInfo = await _sysApiHelper.GetIpStackInfo(Target, Username, password);
                 _ipStackInfoStrJson = ipStackInfo.Item1;
                 _ipStackInfoStrText = ipStackInfo.Item2;
-                // Deserializing "null" or empty input returns null and then throws
-                // NullReferenceException, which no catch handles; a malformed document throws
-                // JsonException instead.
-                IpStackInfo = JsonConvert.DeserializeObject<IpStackListWrapper>(_ipStackInfoStrJson).IpStacks;
+                // A missing, empty or "null" document, or a null IpStacks, is reported as
+                // incompatible data, the same as a malformed document that throws JsonException.
+                IpStackInfo = JsonConvert.DeserializeObject<IpStackListWrapper>(_ipStackInfoStrJson ?? string.Empty)?.IpStacks ?? throw new JsonException();
                 isValidData = true;
             }
             catch (IpStackInfoException e)
@@ -222,10 +221,10 @@ namespace NationalInstruments.xnetIpStackInfo
                             throw new IpStackInfoException(Strings.IpStacksInfoErr_FormatNotSupported);
                     }
                 }
-                catch (IOException e)
+                catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
                 {
-                    // Only IOException is caught; access-denied errors raise
-                    // UnauthorizedAccessException, which is not an IOException and propagates.
+                    // Access-denied errors raise UnauthorizedAccessException, which is not an
+                    // IOException, so both are shown.
                     _errorHandler.DisplayErrorMessage(e.Message);
                 }
                 catch (IpStackInfoException e)

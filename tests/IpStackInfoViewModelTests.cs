@@ -88,9 +88,13 @@ namespace NationalInstruments.xnetIpStackInfo.Tests
             _vm.Target = "target";
             WriteTarget(TwoStacksJson, "OtherProperty");
             await _vm.RefreshIpStackInfo("secret");
-            WriteTarget("{\"IpStacks\":{}}");
-            await _vm.RefreshIpStackInfo("secret");
-            Assert.Equal(new[] { Strings.IpStacksInfoErr_XnetNotFound, Strings.IpStacksInfoErr_DataNotCompatible }, _errors.Messages);
+            foreach (string json in new[] { "{\"IpStacks\":{}}", null, "" })
+            {
+                WriteTarget(json);
+                await _vm.RefreshIpStackInfo("secret");
+            }
+            Assert.Equal(new[] { Strings.IpStacksInfoErr_XnetNotFound, Strings.IpStacksInfoErr_DataNotCompatible,
+                Strings.IpStacksInfoErr_DataNotCompatible, Strings.IpStacksInfoErr_DataNotCompatible }, _errors.Messages);
             Assert.False(_vm.ShowIpStackTree);
             Assert.False(_vm.ShowNoIpStackMessage);
         }
@@ -120,8 +124,11 @@ namespace NationalInstruments.xnetIpStackInfo.Tests
             await _vm.RefreshIpStackInfo("secret");
             _vm.ExportDataToFile(new FixedPathDialog(csv));
             _vm.ExportDataToFile(new FixedPathDialog(null));
+            string denied = Directory.CreateDirectory(Path.Combine(_targets, "denied.json")).FullName;
+            _vm.ExportDataToFile(new FixedPathDialog(denied));
 
-            Assert.Equal(new[] { Strings.IpStacksInfoErr_ExportError, Strings.IpStacksInfoErr_FormatNotSupported }, _errors.Messages);
+            Assert.Equal(new[] { Strings.IpStacksInfoErr_ExportError, Strings.IpStacksInfoErr_FormatNotSupported }, _errors.Messages.GetRange(0, 2));
+            Assert.Contains(denied, _errors.Messages[2]);
             Assert.Equal(new[] { "target.json" }, Array.ConvertAll(Directory.GetFiles(_targets), Path.GetFileName));
         }
 
