@@ -92,11 +92,11 @@ namespace NationalInstruments.xnetIpStackInfo
                     // as having no data to export.
                     infoText = (string)sysAttributesList[0].GetPropertyOrDefault(new AttributeTag(searchAttributes[1]), null);
                 }
-                catch (SysApiException e)
+                catch (SysApiException)
                 {
                     throw;
                 }
-                catch (ArgumentOutOfRangeException e)
+                catch (ArgumentOutOfRangeException)
                 {
                     // Any ArgumentOutOfRangeException in this block, not only an empty search
                     // result, is reported with the XNET-not-found message.
